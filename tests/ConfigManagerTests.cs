@@ -9,6 +9,7 @@ namespace ApiCaller.Conf.Tests
     public class ConfigManagerTests : IDisposable
     {
         private const string Key = @"Software\\BRIVARIA SYLANO\\Tamburello\\STAF";
+        private const string Unversioned = @"C:\BRIVARIA SYLANO\BrivariaData\Share\staf";
         private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
         public ConfigManagerTests()
@@ -66,7 +67,7 @@ namespace ApiCaller.Conf.Tests
         public void FallsBackToTheUnversionedFolderAndPrefersTheVersionedOne()
         {
             SetConfigPath("missing.xml");
-            Write(@"C:\BRIVARIA SYLANO\BrivariaData\Share\staf", "unversioned");
+            Write(Unversioned, "unversioned");
             Assert.Equal("unversioned", ConfigManager.GetConfig().Protocol);
 
             ResetCache();
@@ -80,7 +81,7 @@ namespace ApiCaller.Conf.Tests
             SetConfigPath("missing.xml");
             Assert.Throws<ArgumentNullException>(() => ConfigManager.GetConfig());
 
-            Write(@"C:\BRIVARIA SYLANO\BrivariaData\Share\staf", "later");
+            Write(Unversioned, "later");
             Assert.Equal("later", ConfigManager.GetConfig().Protocol);
         }
     }
