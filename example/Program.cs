@@ -11,7 +11,7 @@ namespace ApiCaller.Example
             //インストーラと同じく、設定ファイルのパスをレジストリに登録する
             if (args.Length > 0)
             {
-                using (var regKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\\BRIVARIA SYLANO\\Tamburello\\STAF"))
+                using (var regKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\BRIVARIA SYLANO\Tamburello\STAF"))
                 {
                     regKey.SetValue("ConfigPath", Path.GetFullPath(args[0]));
                 }

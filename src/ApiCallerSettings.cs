@@ -52,7 +52,7 @@ namespace ApiCaller.Conf
                 string versionConfPath = null;
 
                 //レジストリをみて、パスがあれば優先して取る
-                using (var regKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\\BRIVARIA SYLANO\\Tamburello\\STAF"))
+                using (var regKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\BRIVARIA SYLANO\Tamburello\STAF"))
                 {
                     if (regKey != null)
                     {

@@ -8,7 +8,7 @@ namespace ApiCaller.Conf.Tests
 {
     public class ConfigManagerTests : IDisposable
     {
-        private const string Key = @"Software\\BRIVARIA SYLANO\\Tamburello\\STAF";
+        private const string Key = @"Software\BRIVARIA SYLANO\Tamburello\STAF";
         private const string Unversioned = @"C:\BRIVARIA SYLANO\BrivariaData\Share\staf";
         private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
