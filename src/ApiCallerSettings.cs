@@ -49,7 +49,7 @@ namespace ApiCaller.Conf
             // file.
             if (settings == null)
             {
-                string versionConfPath = null;
+                string confPath = null;
 
                 //レジストリをみて、パスがあれば優先して取る
                 using (var regKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\BRIVARIA SYLANO\Tamburello\STAF"))
@@ -61,35 +61,35 @@ namespace ApiCaller.Conf
                         // ConfigPath falls through to the fixed folders.
                         if (File.Exists(regVal))
                         {
-                            versionConfPath = regVal;
+                            confPath = regVal;
                         }
                     }
                 }
 
                 //バージョン入り
-                if (String.IsNullOrEmpty(versionConfPath))
+                if (String.IsNullOrEmpty(confPath))
                 {
-                    versionConfPath = Path.Combine(@"D:\BrivariaData\Share\staf", "ApiCallerSettings.xml");
-                    if (!File.Exists(versionConfPath))
+                    confPath = Path.Combine(@"D:\BrivariaData\Share\staf", "ApiCallerSettings.xml");
+                    if (!File.Exists(confPath))
                     {
-                        versionConfPath = null;
+                        confPath = null;
                     }
                 }
 
                 //バージョンなし
-                if (String.IsNullOrEmpty(versionConfPath))
+                if (String.IsNullOrEmpty(confPath))
                 {
-                    versionConfPath = Path.Combine(@"C:\BRIVARIA SYLANO\BrivariaData\Share\staf", "ApiCallerSettings.xml");
-                    if (!File.Exists(versionConfPath))
+                    confPath = Path.Combine(@"C:\BRIVARIA SYLANO\BrivariaData\Share\staf", "ApiCallerSettings.xml");
+                    if (!File.Exists(confPath))
                     {
-                        versionConfPath = null;
+                        confPath = null;
                     }
                 }
 
                 XmlSerializer serializer = new XmlSerializer(typeof(ApiCallerSettings));
-                // If no candidate file exists, versionConfPath is null here and the FileStream
+                // If no candidate file exists, confPath is null here and the FileStream
                 // constructor throws ArgumentNullException.
-                using (FileStream fs = new FileStream(versionConfPath, FileMode.Open, FileAccess.Read))
+                using (FileStream fs = new FileStream(confPath, FileMode.Open, FileAccess.Read))
                 {
                     // Deserialize returns null rather than throwing only if the root is not this
                     // type; malformed XML throws, so settings stays null and the next call retries
