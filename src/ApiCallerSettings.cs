@@ -91,8 +91,8 @@ namespace ApiCaller.Conf
                 // constructor throws ArgumentNullException.
                 using (FileStream fs = new FileStream(confPath, FileMode.Open, FileAccess.Read))
                 {
-                    // Deserialize returns null rather than throwing only if the root is not this
-                    // type; malformed XML throws, so settings stays null and the next call retries
+                    // Deserialize returns null only for a root marked xsi:nil; malformed XML or
+                    // another root element throws, so settings stays null and the next call retries
                     // the whole lookup.
                     settings = serializer.Deserialize(fs) as ApiCallerSettings;
                     fs.Close();
